@@ -1,0 +1,9 @@
+namespace Guitar
+{
+    public enum Instrument
+    {
+        Unset,
+        Guitar,
+        Bass
+    }
+}

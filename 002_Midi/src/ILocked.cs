@@ -1,0 +1,7 @@
+public interface ILocked
+{
+    bool locked { get; }
+    void Lock();
+
+    void Unlock();
+}

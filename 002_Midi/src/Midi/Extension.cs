@@ -1,0 +1,27 @@
+using CSharpSynth.Midi;
+
+using UnityEngine;
+
+namespace Midi
+{
+    public static class Extension
+    {
+        public static float[] GetSamplesInStereo(this AudioClip clip)
+        {
+            var stereoSamples = new float[clip.samples * 2];
+            if (clip.channels == 2)
+                clip.GetData(stereoSamples, 0);
+            else
+            {
+                var monoSamples = new float[clip.samples];
+                clip.GetData(monoSamples, 0);
+                for (var i = 0; i < monoSamples.Length; i++)
+                {
+                    stereoSamples[i * 2] = monoSamples[i];
+                    stereoSamples[i * 2 + 1] = monoSamples[i];
+                }
+            }
+            return stereoSamples;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class iOSTweaks : MonoBehaviour
+{
+    public GameObject[] DisableGameObjects;
+
+    public GameObject[] EnableGameObjects;
+}
