@@ -1,4 +1,3 @@
-using Standard_Assets.Scripts.Audio;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;

@@ -3,9 +3,7 @@ using UnityEngine.UI;
 using UniRx;
 using System;
 
-using UnitySingleton;
 using Standard_Assets.Scripts.UI;
-using Standard_Assets.Scripts.UI.DropDown;
 
 public class RecordButton : MonoBehaviour
 {

@@ -8,8 +8,6 @@ using UnityEngine;
 using UnityEngine.Audio;
 
 using Standard_Assets.Scripts.UI;
-using Standard_Assets.Scripts.UI.DropDown;
-using Standard_Assets.Scripts.UI.MenuAdapter;
 
 [RequireComponent(typeof(AudioListener))]
 public class Recorder : MonoBehaviour

@@ -126,7 +126,7 @@ namespace Guitar
                 .SelectMany(b => Observable.Return(b.gameObject.Child("LockButton")).Where(lb => lb != null)
                 .SelectMany(lb => Observable.Merge(
                       lb.GetComponent<Button>().OnClickAsObservable().Do(_ => game.rxPopup.gameObject.SetActive(true))
-                      .SelectMany(_ => RxPopup.result.Take(1).Where(r => r == Ads.ShowResult.Show).Select(__ => true))
+                      .SelectMany(_ => RxPopup.result.Take(1).Where(r => r == Ads.ShowResult.Finished).Select(__ => true))
                       .Do(_ => PlayerPrefs.SetInt("unlock" + game.choose + b.gameObject.Child("ChordText").GetComponent<Text>().text.ToLower(), 1))
                       .Do(_ => game.rxPopup.gameObject.SetActive(false)),
                   this.OnEnableAsObservable().StartWith(Unit.Default).Select(_ => PlayerPrefs.GetInt("unlock" + game.choose + b.gameObject.Child("ChordText").GetComponent<Text>().text.ToLower()) == 1))

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Runtime.Remoting;
 using CSharpSynth.Midi;
 using Standard_Assets.Scripts;
 using UniRx;
@@ -94,6 +93,8 @@ namespace Guitar
                 ActiveDot(0d);
             }
         }
+
+        void Awake() => instance = this;
 
         void Start()
         {
