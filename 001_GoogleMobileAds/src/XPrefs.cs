@@ -1,0 +1,10 @@
+using UnityEngine;
+
+// The player's opened items, kept in PlayerPrefs.
+public static class XPrefs
+{
+    public static void OpenTrack(string key)
+    {
+        PlayerPrefs.SetInt(key, 1);
+    }
+}
