@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using CSharpSynth.Midi;
 
 using UnityEngine;
@@ -22,6 +24,17 @@ namespace Midi
                 }
             }
             return stereoSamples;
+        }
+
+        public static IEnumerable<MidiEvent> GetOn(this MidiFile midi)
+        {
+            return midi.Tracks[0].MidiEvents.Where(e => e.noteOn && e.parameter2 > 0);
+        }
+
+        public static int GetBPM(this MidiFile midi)
+        {
+            var tempo = midi.Tracks.SelectMany(t => t.MidiEvents).FirstOrDefault(e => e.tempo > 0);
+            return tempo != null ? (int)System.Math.Round(60000000.0 / tempo.tempo) : 120;
         }
     }
 }
