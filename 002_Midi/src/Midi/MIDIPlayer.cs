@@ -219,7 +219,7 @@ namespace Midi
                 for (var i = 0; i < NoteOn.Length; i++)
                 {
                     var n = NoteOn[i];
-                    if (!(n.deltaTime >= sample && n.deltaTime <= (sample + dataLen)))
+                    if (!(n.deltaTime >= sample && n.deltaTime < (sample + dataLen)))
                         continue;
 
                     var result = noteSampleDic[n.parameter1];
