@@ -192,10 +192,10 @@ public static class Scene
             str.pos6and4V3 = new List<Vector3> { new Vector3(0, k * 60 - 150), new Vector3(0, k * 100 - 150) };
         });
         melody.trackRect = Node(view, "Track").GetComponent<RectTransform>();
-        Set(melody, "guitarTakts", Takts(melody.trackRect, "GuitarTakt"));
-        Set(melody, "bassTakts", Takts(melody.trackRect, "BassTakt"));
         melody.dotPlaySprite = Art("dot played");
         melody.dotDefaultSprite = Art("dot");
+        Set(melody, "guitarTakts", Takts(melody.trackRect, "GuitarTakt", melody.dotDefaultSprite));
+        Set(melody, "bassTakts", Takts(melody.trackRect, "BassTakt", melody.dotDefaultSprite));
         melody.playSprite = Art("play");
         melody.pause = Art("pause");
         melody.playPauseBtn = Button(p, "PlayPause", melody.Play);
@@ -212,10 +212,11 @@ public static class Scene
         melody.melodyPrefab = prefab;
     }
 
-    static List<Takt> Takts(Transform track, string name) => Enumerable.Range(1, 32).Select(i =>
+    static List<Takt> Takts(Transform track, string name, Sprite dot) => Enumerable.Range(1, 32).Select(i =>
     {
         var takt = Node(track, name + i, false).AddComponent<Takt>();
         takt.imageList = Enumerable.Range(1, 6).Select(k => Picture(takt.transform, "Dot" + k)).ToList();
+        takt.imageList.ForEach(dotImage => dotImage.sprite = dot);
         return takt;
     }).ToList();
 
@@ -313,7 +314,7 @@ public static class Scene
         throw new MissingFieldException(o.GetType().Name, field);
     }
 
-    // The object at a path from the root, such as "Canvas/Menu/Play".
-    public static GameObject Find(string path) =>
-        path.Split('/', StringSplitOptions.RemoveEmptyEntries).Aggregate(root.transform, (t, n) => t?.Find(n))?.gameObject;
+    // The object at a path from the root, such as "Canvas/Menu/Play"; a number names a child by its place.
+    public static GameObject Find(string path) => path.Split('/', StringSplitOptions.RemoveEmptyEntries)
+        .Aggregate(root.transform, (t, n) => t?.Find(n) ?? (int.TryParse(n, out var i) && i < t?.childCount ? t.GetChild(i) : null))?.gameObject;
 }
