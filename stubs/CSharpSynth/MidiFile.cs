@@ -1,3 +1,4 @@
+// Stand-in for CSharpSynth's MIDI file, reading the file with NAudio.Midi: only what the game calls.
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,3 +1,4 @@
+// Stand-in for NAudio.Lame's MP3 file writer, encoding through Debian's libmp3lame0 by P/Invoke.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -29,6 +30,7 @@ namespace NAudio.Lame
             if (format.Encoding != WaveFormatEncoding.IeeeFloat || format.Channels > 2)
                 throw new ArgumentException("Mono or stereo IEEE-float input expected", "format");
             channels = format.Channels;
+            output = new FileStream(path, FileMode.Create);
             lame = lame_init();
             if (lame == IntPtr.Zero)
                 throw new InvalidOperationException("lame_init failed");
@@ -40,7 +42,6 @@ namespace NAudio.Lame
                 lame_close(lame);
                 throw new ArgumentException("LAME rejected the format or bit rate");
             }
-            output = new FileStream(path, FileMode.Create);
         }
 
         public override unsafe void Write(byte[] buffer, int offset, int count)
