@@ -11,7 +11,7 @@ public class LockedItem : MonoBehaviour
     void Start()
     {
         var item = GetComponent<ILocked>();
-        if (!item.locked || PlayerPrefs.GetInt(key) == 1)
+        if (!item.locked || XPrefs.IsOpened(key))
         {
             item.Unlock();
             return;

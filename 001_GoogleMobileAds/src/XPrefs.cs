@@ -7,4 +7,9 @@ public static class XPrefs
     {
         PlayerPrefs.SetInt(key, 1);
     }
+
+    public static bool IsOpened(string key)
+    {
+        return PlayerPrefs.GetInt(key) == 1;
+    }
 }
