@@ -51,7 +51,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    // Keeps the exposed parameters that the mixer asset names.
+    // Keeps the exposed parameters that the mixer asset names, and logs each new value as the device would apply it.
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> exposed = new Dictionary<string, float>();
@@ -63,7 +63,8 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value)
         {
-            if (!exposed.ContainsKey(name)) return false;
+            if (!exposed.TryGetValue(name, out var old)) return false;
+            if (old != value) Debug.Log(FormattableString.Invariant($"mixer {name} = {value}"));
             exposed[name] = value;
             return true;
         }
