@@ -82,15 +82,19 @@ static class Program
 
     static GameObject Find(string path) => Scene.Find(path) ?? throw new ArgumentException("no object at " + path);
 
-    // The screen's stand-in: the active objects with their positions, texts, sprites and alpha.
+    // The screen's stand-in: the active objects with their positions, rotations and scales (where not the
+    // defaults), texts, sprites, alpha and slider values.
     static void Show(Transform t, int depth)
     {
         var g = t.gameObject;
         if (!g.activeInHierarchy) return;
         var line = new string(' ', depth * 2) + t.name + " " + t.localPosition;
+        if (t.eulerAngles != Vector3.zero) line += " rotation " + t.eulerAngles;
+        if (t.localScale != Vector3.one) line += " scale " + t.localScale;
         if (g.GetComponent<Text>() is Text text) line += $" \"{text.text}\"";
         if (g.GetComponent<Image>() is Image image && image.sprite) line += $" [{image.sprite.name}]";
-        if (g.GetComponent<CanvasGroup>() is CanvasGroup group) line += $" alpha {group.alpha:0.##}";
+        if (g.GetComponent<CanvasGroup>() is CanvasGroup group) line += FormattableString.Invariant($" alpha {group.alpha:0.##}");
+        if (g.GetComponent<Slider>() is Slider slider) line += FormattableString.Invariant($" value {slider.value:0.##}");
         Console.WriteLine(line);
         foreach (Transform child in t) Show(child, depth + 1);
     }

@@ -99,7 +99,7 @@ public class GameTests
     static string[] Sources() => Enumerable.Range(1, 6).Select(k => Get<Struna>(Guitar + "Strings/String" + k).source?.clip.name).ToArray();
 
     [Fact]
-    public void Start_ShowsTheMenuInEnglish_AndInRussianWhereTheLanguageIsRussian()
+    public void Start_ShowsTheMenuInEnglish_AndInRussianWhereTheLanguageIsRussian_WithRotationsScalesAndSlidersInInvariantNumbers()
     {
         Menu();
         Assert.Equal(1, Get<CanvasGroup>("Canvas/Menu").alpha);
@@ -111,9 +111,14 @@ public class GameTests
             RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = dir, Environment = { ["LANG"] = "ru_RU.UTF-8" }
         };
         using var process = Process.Start(start);
-        process.StandardInput.Write("wait 0.1\nshow Canvas/Menu\n");
+        process.StandardInput.Write("wait 0.1\nshow Canvas/Menu\nwait 1\nclick Canvas/Menu/Play\nwait 0.5\nclick Canvas/Choose/Apply\nwait 0.8\n" +
+            "click Canvas/GameScreen/FX\nwait 0.3\nslide Canvas/GameScreen/FXPopup/Pitch 1.5\nshow Canvas/GameScreen/FXPopup\n");
         process.StandardInput.Close();
         var shown = process.StandardOutput.ReadToEnd();
+        Assert.Matches(@"Logo \(0, 0, 0\) rotation \(0, 0, -[\d.]+\)", shown);
+        Assert.Matches(@"Title \(0, [\d.]+, 0\) scale \(0\.\d+, 0\.\d+, 0\.\d+\)", shown);
+        Assert.Contains("Pitch (0, 0, 0) value 1.5", shown);
+        Assert.DoesNotMatch(@"\d,\d", shown);
         Assert.Contains("\"ИГРАТЬ\"", shown);
         Assert.Contains("\"ДРУГИЕ ИГРЫ\"", shown);
         Assert.Contains("\"Политика Конфиденциальности\"", shown);
@@ -327,6 +332,7 @@ public class GameTests
         Get<Slider>("Canvas/GameScreen/FXPopup/Reverb").value = 3;
         Assert.True(mixer.GetFloat("Pitch", out var pitch) && pitch == 1.5f);
         Assert.True(mixer.GetFloat("Decay", out var decay) && decay == 3);
+        Assert.Contains("mixer Pitch = 1.5", log);
 
         Click(Melody + "Restart");
         var before = midi.NoteOn[1].deltaTime;
@@ -348,6 +354,7 @@ public class GameTests
         Enter(0, 0);
         Click("Canvas/GameScreen/Record", .1f);
         Assert.Equal(Recorder.State.Rec, Recorder.state.Value);
+        Assert.Equal("mixer Ui = -80", log.Last(l => l.StartsWith("mixer Ui")));
         Strum(1, 2, 3);
         Run(.6f);
         Assert.Equal("record on", Sprite("Canvas/GameScreen/Record"));
