@@ -387,6 +387,9 @@ public class GameTests
         Click("Canvas/GameScreen/Record", .1f);
         Click("Canvas/GameScreen/CancelRecord", .1f);
         Assert.Equal(Recorder.State.Idle, Recorder.state.Value);
+        var size = new FileInfo(Path.Combine(dir, "record.wav")).Length;
+        Run(.2f);
+        Assert.Equal(size, new FileInfo(Path.Combine(dir, "record.wav")).Length);
 
         File.Delete(Path.Combine(dir, "record.mp3"));
         Directory.CreateDirectory(Path.Combine(dir, "record.mp3"));

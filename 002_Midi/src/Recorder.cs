@@ -82,11 +82,13 @@ public class Recorder : MonoBehaviour
 
     public void Cancel()
     {
+        isRecording = false;
         state.Value = state.Value == State.ShareReady ? State.ShareReady : State.Idle;
     }
 
     public void Clear()
     {
+        isRecording = false;
         state.Value = State.Idle;
     }
 
