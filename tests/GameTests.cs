@@ -427,10 +427,13 @@ public class GameTests
         Assert.NotEqual(angle, Find("Canvas/Menu/Logo").transform.eulerAngles.z);
         Assert.True(shake.Distinct().Count() > 3);
 
+        Assert.False(Get<Image>("Canvas/Menu/Logo").raycastTarget);
         Click("Canvas/Menu/Play", .15f);
         Assert.InRange(Find("Canvas/Choose/Apply").transform.localScale.x, .05f, .95f);
         Run(.2f);
         Assert.Equal(Vector3.one, Find("Canvas/Choose/Apply").transform.localScale);
+        // The menu, left while its logo turns, gives the logo its raycasts back.
+        Assert.True(Get<Image>("Canvas/Menu/Logo").raycastTarget);
 
         var moved = false;
         Get<MoveTween>("Canvas/GameScreen/Back").callbacks.onComplete.AddListener(() => moved = true);
@@ -439,6 +442,21 @@ public class GameTests
         Run(.2f);
         Assert.Equal(new Vector3(-300, 300), Find("Canvas/GameScreen/Back").transform.localPosition);
         Assert.True(moved);
+
+        // A tween whose only sequencer sits on an inactive child plays by itself.
+        var holder = new GameObject("Holder");
+        holder.SetActive(false);
+        var child = new GameObject("Child");
+        child.transform.SetParent(holder.transform);
+        child.AddComponent<Sequenser>();
+        child.SetActive(false);
+        var grow = holder.AddComponent<ScaleTween>();
+        (grow.value, grow._time) = (Vector3.one * 2, .1f);
+        holder.SetActive(true);
+        Run(.2f);
+        Assert.Empty(Host.errors);
+        Assert.Equal(Vector3.one * 2, holder.transform.localScale);
+        UnityEngine.Object.Destroy(holder);
     }
 
     [Fact]

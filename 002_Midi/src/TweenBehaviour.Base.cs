@@ -71,7 +71,7 @@ public abstract class TweenBehaviour : MonoBehaviour, ISequencable
     private void OnEnable()
     {
         if (GetComponentInChildren<Sequenser>(true) != null &&
-            GetComponentInChildren<Sequenser>().gameObject == gameObject)
+            GetComponentInChildren<Sequenser>(true).gameObject == gameObject)
             return;
 
         DOTweens();
@@ -86,6 +86,7 @@ public abstract class TweenBehaviour : MonoBehaviour, ISequencable
     protected virtual void OnDisable()
     {
         tween?.Kill();
+        reciveRaycast = true;
     }
 
     public virtual void DOTweens()
