@@ -500,6 +500,16 @@ public class GameTests
         Assert.Equal(.5f * (.07f + .06f + .04f * (1 - 734 / 2205f)), mix[mix.Length - 2], 4);
         Run(.1f);
         Assert.Equal(0, MIDIPlayer.instance.v2c);
+        // With no fade, a voice replaced before it sounds never sounds.
+        var fade = MIDIPlayer.fsl;
+        MIDIPlayer.fsl = 0;
+        MIDIPlayer.AddVoice(Clip(40), 0);
+        MIDIPlayer.AddVoice(Clip(50), 0);
+        Host.Frame(1 / 60f);
+        MIDIPlayer.fsl = fade;
+        Assert.Equal(.025f, mix[0], 4);
+        Run(.1f);
+        Assert.Equal(0, MIDIPlayer.instance.v2c);
 
         Enter(0, 1);
         var midi = MIDIPlayer.instance;

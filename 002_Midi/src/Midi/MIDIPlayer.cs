@@ -131,6 +131,7 @@ namespace Midi
         {
             play = false;
 
+            lock (voices2)
             for (var i = 0; i < MAX_VOICES; i++)
             {
                 if (voices2[i].data == null)
@@ -180,20 +181,23 @@ namespace Midi
         {
             var i = stringIndexInArray;
 
-            if (strings[i] != null)
+            lock (voices2)
             {
-                var vc = voices2[(int)strings[i]];
-                voices2[(int)strings[i]] = vc.Fade();
-            }
-
-            for (int k = 0; k < MAX_VOICES; k++)
-                if (voices2[k].data == null)
+                if (strings[i] != null)
                 {
-                    strings[i] = k;
-                    voices2[k] = voice;
-                    v2c++;
-                    break;
+                    var vc = voices2[(int)strings[i]];
+                    voices2[(int)strings[i]] = vc.Fade();
                 }
+
+                for (int k = 0; k < MAX_VOICES; k++)
+                    if (voices2[k].data == null)
+                    {
+                        strings[i] = k;
+                        voices2[k] = voice;
+                        v2c++;
+                        break;
+                    }
+            }
         }
 
         void Awake()
@@ -233,6 +237,7 @@ namespace Midi
                     AddVoice(v, n.parameter1);
                 }
 
+            lock (voices2)
             for (int s = 0; s < dataLen; s++)
             {
                 double l = 0, r = 0;
@@ -246,7 +251,7 @@ namespace Midi
 
                     var ga = vc.f ? (1 - (double)(vc.p - vc.fs) / vc.fl) * gain : gain;
 
-                    if (vc.p > vc.nl)
+                    if (vc.p > (int)vc.nl)
                     {
                         voices2[i] = new Voice();
                         v2c--;
