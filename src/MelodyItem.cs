@@ -11,7 +11,7 @@ public class MelodyItem : MonoBehaviour, ILocked
 
     public void Unlock()
     {
-        XPrefs.OpenTrack(track.fuckinKey);
+        XPrefs.OpenTrack(track.key);
         if (iconImage.sprite != PlayMode.instance.selected)
             iconImage.sprite = PlayMode.instance.idle;
 

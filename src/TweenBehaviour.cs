@@ -86,7 +86,7 @@ public abstract class TweenBehaviour : MonoBehaviour, ISequencable
     protected virtual void OnDisable()
     {
         tween?.Kill();
-        reciveRaycast = true;
+        receiveRaycast = true;
     }
 
     public virtual void DOTweens()
@@ -96,10 +96,10 @@ public abstract class TweenBehaviour : MonoBehaviour, ISequencable
     public virtual void SetUp()
     {
         tween.SetEase(_ease)
-            .OnStart(() => reciveRaycast = false)
+            .OnStart(() => receiveRaycast = false)
             .OnComplete(() =>
             {
-                reciveRaycast = true;
+                receiveRaycast = true;
                 callbacks.onComplete?.Invoke();
             });
     }
@@ -126,7 +126,7 @@ public abstract class TweenBehaviour : MonoBehaviour, ISequencable
         return true;
     }
 
-    bool reciveRaycast
+    bool receiveRaycast
     {
         set
         {

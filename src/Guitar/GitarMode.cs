@@ -40,7 +40,7 @@ namespace Guitar
 
         [Header("Ubdate")] public static GitarMode Instance;
         [SerializeField] private MIDIPlayer midiPlayer;
-        private void Awake() => Ubdate();
+        private void Awake() => RxSubscribe();
         private void OnEnable() => MIDIPlayer.engineOnly = true;
         private void OnDisable()
         {
@@ -79,7 +79,7 @@ namespace Guitar
         [SerializeField]
         private Recorder recorder;
 
-        private void Ubdate()
+        private void RxSubscribe()
         {
             Instance = this;
 

@@ -253,7 +253,7 @@ namespace Guitar
             melodyItem.nameText.text = track.name;
             melodyItem.track = track;
             melodyItemList.Add(melodyItem);
-            go.GetComponent<LockedItem>().key = $"melody_{track.index}";
+            go.GetComponent<LockedItem>().key = track.key;
         }
 
         public void SelectTrack(MelodyItem melodyItem)

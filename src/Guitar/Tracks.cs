@@ -36,6 +36,6 @@ namespace Guitar
         public int index;
         public bool locked;
 
-        public string fuckinKey { get { return $"melody_{index}"; } }
+        public string key { get { return $"melody_{index}"; } }
     }
 }
