@@ -69,7 +69,7 @@ public class Recorder : MonoBehaviour
         Save2Wav.ConvertAndWrite(data);
         samples += data.Length;
 
-        if ((float)samples / (float)sampleRateX2 >= recordLength)
+        if ((float)samples / sampleRateX2 >= recordLength)
             state.Value = State.Convert;
     }
 

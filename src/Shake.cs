@@ -13,7 +13,7 @@ public class Shake : MonoBehaviour
 
     private void OnEnable()
     {
-        var shakeTween = GetComponent<RectTransform>()
+        GetComponent<RectTransform>()
             .DOShakePosition(duration, strength, vibrato, randomness, false, false)
             .SetLoops(-1)
             .SetId(this);

@@ -76,7 +76,7 @@ namespace Guitar
                 midiPlayer.LoadMidi(tracks.GetPath(value));
                 midiPlayer.bpm += (int) (midiPlayer.bpm * fx.tempo.Value);
                 taktList.Clear();
-                trackRect.sizeDelta = new Vector2((float) midiPlayer.totalTime * sample2pixel, trackRect.sizeDelta.y);
+                trackRect.sizeDelta = new Vector2(midiPlayer.totalTime * sample2pixel, trackRect.sizeDelta.y);
                 ClearTakts(instrument);
                 midiPlayer.NoteOn.ToList()
                     .Zip(instrument != Instrument.Bass ? guitarTakts : bassTakts, (me, tkt) => new {me, tkt})

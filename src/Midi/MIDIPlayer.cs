@@ -136,14 +136,12 @@ namespace Midi
             {
                 if (voices2[i].data == null)
                     continue;
-                var vc = voices2[i];
-                voices2[i] = vc.Fade();
+                voices2[i] = voices2[i].Fade();
             }
         }
 
         public static void AddVoice(AudioClip clip, int stringIndexInArray)
         {
-            var instance = MIDIPlayer.instance;
             var a = new Voice
             {
                 data = clip.GetSamplesInStereo(),
@@ -158,8 +156,6 @@ namespace Midi
 
         public static void AddVoice(byte note)
         {
-            var instance = MIDIPlayer.instance;
-
             var a = new Voice
             {
                 data = noteSampleDic[note],
@@ -257,7 +253,7 @@ namespace Midi
                         v2c--;
 
                         for (int j = 0; j < STRINGS; j++)
-                            if (strings[j] != null && (int)strings[j] == i)
+                            if (strings[j] != null && strings[j] == i)
                             {
                                 strings[j] = null;
                                 break;
@@ -313,11 +309,11 @@ namespace Midi
     {
         public static MIDIPlayer.Voice Fade(this MIDIPlayer.Voice vc)
         {
-            vc.fl = Mathf.Clamp((int)vc.nl - (int)vc.p, byte.MinValue, MIDIPlayer.fsl);
+            vc.fl = Mathf.Clamp((int)vc.nl - vc.p, byte.MinValue, MIDIPlayer.fsl);
             vc.f = true;
 
-            vc.fs = (int)vc.p;
-            vc.nl = (uint)((int)vc.p + vc.fl - 1);
+            vc.fs = vc.p;
+            vc.nl = (uint)(vc.p + vc.fl - 1);
 
             return vc;
         }
