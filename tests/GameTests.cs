@@ -1,4 +1,4 @@
-// Each job through the start's scene, driven through the engine stand-in's host side as a player would.
+// The game's parts, each through the start's scene, driven through the engine stand-in's host side as a player would.
 // One scene serves all the tests, as one scene serves the game: each test starts from the menu.
 using System;
 using System.Collections.Generic;
